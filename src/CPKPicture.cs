@@ -332,7 +332,10 @@ public class CPKPicture:MonoBehaviour
         }
 
         // texWidth and texHeight come from this new texture, so every pixel array below is sized
-        // to the current picture.
+        // to the current picture. The previous texture is destroyed first so none build up.
+        if (bb1.GetComponent<Renderer>().sharedMaterial.mainTexture != null) {
+            DestroyImmediate(bb1.GetComponent<Renderer>().sharedMaterial.mainTexture);
+        }
         bb1.GetComponent<Renderer>().sharedMaterial.mainTexture = new Texture2D(picture.width, picture.height);
         Texture2D backTexture2D=bb1.GetComponent<Renderer>().sharedMaterial.mainTexture as Texture2D;
         texWidth=backTexture2D.width;
@@ -391,6 +394,9 @@ public class CPKPicture:MonoBehaviour
         //Only load a new picture if the picture isn't the same
         if (lines.GetComponent<Renderer>().sharedMaterial.mainTexture!=picture && picture!=null){
             lines.GetComponent<Renderer>().sharedMaterial.mainTexture=picture;
+            if (back.GetComponent<Renderer>().sharedMaterial.mainTexture!=null){
+                DestroyImmediate(back.GetComponent<Renderer>().sharedMaterial.mainTexture);
+            }
             back.GetComponent<Renderer>().sharedMaterial.mainTexture=new Texture2D(picture.width,picture.height);
 			FillLayers();
             _backGroundColor=backgroundColor;
@@ -443,6 +449,7 @@ public class CPKPicture:MonoBehaviour
         if ((back==null) || (lines==null)) {
             isValid=false;
             Debug.LogError("Colouring Picture ["+name+"] has an invalid structure!");
+            return;
         }
         
         //Keep tracking of attributes that need texture change

@@ -295,7 +295,9 @@ public class JobTests {
 
     Click(Texel(50, 30));
     Idle(20);
+    Texture filled = LayerMaterial("Fill Layer 1").mainTexture;
     picture.Clear();
+    Assert.True(filled == null);
     Assert.Equal(White, Pixel(50, 30));
     Assert.Equal(Black, Pixel(29, 30));
     Assert.True(picture.loaded);
@@ -342,6 +344,11 @@ public class JobTests {
     picture.backgroundColor = new Color(0F, 0F, 1F);
     Idle(1);
     Assert.Equal(new Color32(0, 0, 255, 255), At(back.mainTexture, 10, 10));
+    Texture shown = back.mainTexture;
+    picture.picture = Art(40, 40, Black);
+    Idle(1);
+    Assert.True(shown == null);
+    Assert.Equal(40, back.mainTexture.width);
 
     Player.Send("OnDestroy");
     Assert.True(back == null);
