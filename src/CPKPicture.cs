@@ -575,12 +575,12 @@ public class CPKPicture:MonoBehaviour
         if (newFill){
             // The hit point is given relative to the object's lower-left corner, in world units
             // from 0 to localScale. Example: scale 2 and texWidth 512 turn x = 1.0 into pixel 256.
-            int px=(int)((point.x/transform.localScale.x)*texWidth);
-            int py=(int)((point.y/transform.localScale.y)*texHeight);
+            // A hit on the top or right edge gives texWidth or texHeight, so it is kept on the last
+            // pixel.
+            int px=Mathf.Min((int)((point.x/transform.localScale.x)*texWidth),texWidth-1);
+            int py=Mathf.Min((int)((point.y/transform.localScale.y)*texHeight),texHeight-1);
             
             point=new Vector2(px,py);
-            // The seed pixel is read without a bounds check. The raycast hit must map to
-            // 0..texWidth-1 and 0..texHeight-1.
             org=colors32Fill[(int)point.y*texWidth+(int)point.x];
             
             // A seed that already has the brush colour, or is opaque black, starts no fill.

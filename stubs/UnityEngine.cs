@@ -381,6 +381,10 @@ namespace UnityEngine {
     public static float Abs (float f) {
       return Math.Abs(f);
     }
+
+    public static int Min (int a, int b) {
+      return Math.Min(a, b);
+    }
   }
 
   public struct Vector2 {

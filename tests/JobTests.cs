@@ -228,6 +228,10 @@ public class JobTests {
     Assert.Equal(Black, Pixel(29, 30));
     Assert.Equal(White, Pixel(31, 30));
     Assert.Equal(White, Pixel(59, 0));
+    // The picture's top-right corner, on the screen: a hit on its very edge.
+    Click(new Vector3(830F, 680F, 0F));
+    Idle(20);
+    Assert.Equal(red, Pixel(59, 0));
   }
 
   [Fact]
