@@ -127,10 +127,8 @@ public class CPKPicture:MonoBehaviour
     private Texture2D GetTexture(){
         Texture2D newPicture;
         Texture2D colorPotential;
-        Texture2D colorActual;
         
 		colorPotential = bb1.GetComponent<Renderer>().material.mainTexture as Texture2D;
-		colorActual = bd.GetComponent<Renderer>().material.mainTexture as Texture2D;
 
         //Put all the color data together into one list
         List<Color32> colorFill = AddLines(AddDraw(new List<Color32>(colorPotential.GetPixels32())),false);
@@ -299,7 +297,7 @@ public class CPKPicture:MonoBehaviour
     private void FillDraw(){
         // The draw layer is emptied to the background colour with alpha 0, so it is invisible over
         // the fill layers.
-        Color32 fill=new Color32((byte)(backgroundColor.r*255),(byte)(backgroundColor.g*255),(byte)(backgroundColor.b*255),(byte)(0));
+        Color32 fill=new Color32((byte)(backgroundColor.r*255),(byte)(backgroundColor.g*255),(byte)(backgroundColor.b*255),0);
         
         for (int i=0;i<colors32Draw.Length;i++){
             colors32Draw[i]=fill;
@@ -660,7 +658,7 @@ public class CPKPicture:MonoBehaviour
                             if (brushColor!=backgroundColor){
                                 colors32Draw[j*texWidth+i]=brushColor;
                             }else{
-								colors32Draw[j*texWidth+i]=new Color32((byte)(backgroundColor.r*255),(byte)(backgroundColor.g*255),(byte)(backgroundColor.b*255),(byte)(0));
+								colors32Draw[j*texWidth+i]=new Color32((byte)(backgroundColor.r*255),(byte)(backgroundColor.g*255),(byte)(backgroundColor.b*255),0);
                             }
                         }
                     }
@@ -676,7 +674,7 @@ public class CPKPicture:MonoBehaviour
     //Draws Points interpolating to make sure the brush strokes aren't far appart. Uses bressenhams line interpolation
     private void Draw(Vector2 point){
         // Same local-to-pixel mapping as Fill. The point stored is in pixels, which is what the
-        // interpolation above expects.
+        // interpolation below expects.
         int x=(int)((point.x/transform.localScale.x)*texWidth);
         int y=(int)((point.y/transform.localScale.y)*texHeight);
         
