@@ -32,7 +32,7 @@ public class CApplication : MonoBehaviour {
     float sx = 1.85f;    
     // Height follows the texture's aspect ratio at a fixed width. For a square texture, ratio 1
     // gives sy = 1.85.
-    float ratio = (float)texture.height / (float)texture.width;
+    float ratio = (float)texture.height / texture.width;
     float sy = sx * ratio;
 
     pic.transform.parent = o.transform;
@@ -246,7 +246,7 @@ public class CApplication : MonoBehaviour {
   private void CheckCubeImageTransfer () {
     RaycastHit hit;
     if (cube.GetComponent<Collider>().Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out hit, Mathf.Infinity)) {
-      // The cube's material is given the picture's texture, not a snapshot of it.
+      // The cube's material is given a snapshot: picture.texture composes a new texture each time.
       cube.GetComponent<Renderer>().material.mainTexture = picture.texture;
     }    
   }
