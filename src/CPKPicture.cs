@@ -339,7 +339,7 @@ public class CPKPicture:MonoBehaviour
         texWidth=backTexture2D.width;
         texHeight=backTexture2D.height;
         
-        Texture2D bb2b = null;
+        Texture2D fillLayer2Texture2D = null;
         //Don't want to do this during the editor phase 
         if (Application.isPlaying){
             //When the Drawing Layer is no longer needed destroy it so there is no memory leakage
@@ -359,7 +359,7 @@ public class CPKPicture:MonoBehaviour
                 DestroyImmediate(bb2.GetComponent<Renderer>().material.mainTexture);
             }
             bb2.GetComponent<Renderer>().sharedMaterial.mainTexture = new Texture2D(picture.width, picture.height);
-            bb2b = bb2.GetComponent<Renderer>().sharedMaterial.mainTexture as Texture2D;
+            fillLayer2Texture2D = bb2.GetComponent<Renderer>().sharedMaterial.mainTexture as Texture2D;
         }
 
         //Turn all the potential lines into their black pixel form
@@ -376,9 +376,9 @@ public class CPKPicture:MonoBehaviour
 
         
 		//The second fill layer only exists while playing
-        if ((Application.isPlaying) && (bb2b != null)) {
-            bb2b.SetPixels32(colors32Fill);
-            bb2b.Apply();
+        if ((Application.isPlaying) && (fillLayer2Texture2D != null)) {
+            fillLayer2Texture2D.SetPixels32(colors32Fill);
+            fillLayer2Texture2D.Apply();
         }
         
         // Recording the colour stops UpdateEditor and UpdateApplication from clearing again every
